@@ -7,8 +7,6 @@ using System.Configuration.Install;
 using System.IO;
 using Microsoft.Win32;
 using System.Resources;
-using Act.Forms;
-using Act.Forms.Utils;
 using System.Reflection;
 using System.DirectoryServices;
 using MibeNo.localhost;
