@@ -72,6 +72,45 @@ namespace MibeNo.Tests
 			return panel;
 		}
 
+		/// <summary>
+		/// Opens the panel on its database tab, as after the web server and account were set up,
+		/// and waits for the web sites and directories to load.
+		/// </summary>
+		protected AdminPanel OpenDatabaseTab()
+		{
+			SetPreference( AdminPlugin.Pref_ValidPages, "True\tTrue\tFalse\t" );
+			AdminPanel panel = OpenPanel();
+			Field<TabControl>( panel, "tabControl1" ).SelectedIndex = 2;
+			WaitFor( () => Field<ListBox>( panel, "lbVirtDir" ).Items.Count > 0 );
+			return panel;
+		}
+
+		/// <summary>
+		/// Publishes databases (name, valid) in APFW as an earlier panel would have.
+		/// </summary>
+		protected static void WriteAdminXml( params string[] databases )
+		{
+			string xml = "<VirtualDirectoryStore><virtualDirectory name=\"APFW\">";
+			for( int i = 0; i < databases.Length; i += 2 )
+				xml += "<database dbName=\"" + databases[ i ] + "\" dbHost=\"localhost\" valid=\"" + databases[ i + 1 ] + "\" />";
+			File.WriteAllText( Path.Combine( InstallPath, "PadFiles", "Admin.xml" ), xml + "</virtualDirectory></VirtualDirectoryStore>" );
+		}
+
+		protected static string[] Rows( AdminPanel panel )
+		{
+			return Field<ListBox>( panel, "lbDatabases" ).Items.Cast<System.Data.DataRowView>().Select( row => row[ "dbName" ] + " " + row[ "valid" ] ).ToArray();
+		}
+
+		protected static Dialogs LogOnAs( Dialogs dialogs, string user, string password )
+		{
+			return dialogs.Answer<LogonForm>( form =>
+			{
+				Field<TextBox>( form, "txtUserName" ).Text = user;
+				Field<TextBox>( form, "txtPassword" ).Text = password;
+				form.DialogResult = DialogResult.OK;
+			} );
+		}
+
 		protected void SetPreference( string name, string value )
 		{
 			App.ActFramework.Preferences.UserPreferences.SetStringValue( name, value );
@@ -157,6 +196,8 @@ namespace MibeNo.Tests
 
 		private void Tick( object sender, EventArgs e )
 		{
+			// A dialog such as the open-file dialog is shown again by the same form.
+			answered.RemoveWhere( form => !form.Visible );
 			Form top = Application.OpenForms.Cast<Form>().LastOrDefault( form => form.Modal && form.Visible && !answered.Contains( form ) );
 			if( top == null )
 				return;
@@ -169,7 +210,8 @@ namespace MibeNo.Tests
 			}
 			else if( DateTime.Now - lastProgress > TimeSpan.FromSeconds( 20 ) )
 			{
-				unexpected.Add( top.GetType().Name + " " + top.Text );
+				FieldInfo text = top.GetType().GetField( "msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance );
+				unexpected.Add( top.GetType().Name + " " + ( text == null ? top.Text : text.GetValue( top ) ) );
 				answered.Add( top );
 				top.DialogResult = DialogResult.Cancel;
 			}
