@@ -39,13 +39,15 @@ namespace MibeNo
 				return LogonResult.InvalidLogon;
 			}
 
+			string user = form.UserName;
+			string pwd = form.Password;
 			framework = new ActFramework();
 			logonError = null;
 			waitDialog = CreateWaitDialog( database );
 			// The logon starts once the wait dialog shows, so its close cannot come first.
 			waitDialog.Shown += delegate
 			{
-				Thread worker = new Thread( delegate() { LogOn( form.UserName, form.Password, host, database ); } );
+				Thread worker = new Thread( delegate() { LogOn( user, pwd, host, database ); } );
 				worker.IsBackground = true;
 				worker.Start();
 			};
@@ -82,8 +84,8 @@ namespace MibeNo
 			{
 				result = LogonResult.Success;
 				message = null;
-				username = form.UserName;
-				password = form.Password;
+				username = user;
+				password = pwd;
 			}
 
 			if( framework.IsLoggedOn )
