@@ -49,6 +49,20 @@ namespace MibeNo.Tests
 		}
 
 		[Fact]
+		public void AddDatabase_UnwritableFolders_AddsInvalidDatabaseWithoutRestart()
+		{
+			AdminPanel panel = OpenDatabaseTab();
+			using( Dialogs dialogs = LogOnAs( new Dialogs().File( Field<FileDialog>( panel, "openFileDialog1" ), Pad( "Archive" ) ), "Admin", "admin" ).Message().Press<ConfirmIISResetDlg>( "btnNo" ) )
+			{
+				Field<Button>( panel, "btnAdd" ).PerformClick();
+
+				Assert.Equal( new[] { Strings.GetString( "CantAccessDatabaseFolders" ) }, dialogs.Messages );
+				Assert.Equal( new[] { "Archive False" }, Rows( panel ) );
+				Assert.DoesNotContain( "ResetingIIS", Log );
+			}
+		}
+
+		[Fact]
 		public void AddDatabase_FailedLogons_ShowTheirMessageAndAddNothing()
 		{
 			AdminPanel panel = OpenDatabaseTab();
