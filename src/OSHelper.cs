@@ -10,7 +10,7 @@ namespace MibeNo
     {
         private const byte PROD_TYPE_WORKSTATION = 0x01;
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         static extern bool GetVersionEx(ref OSVERSIONINFOEX osVersionInfo);
 
         internal static bool IsOSWorkstation() 

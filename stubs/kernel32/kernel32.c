@@ -1,7 +1,8 @@
 /* Stand-in for the two kernel32 calls the plug-in makes (Mono cannot load kernel32.dll):
    GetNativeSystemInfo with this machine's architecture, page size and processors, and
-   GetVersionEx with the kernel's version on a workstation. The dllmap in MibeNo.dll.config
-   points kernel32.dll at this library. */
+   GetVersionEx with the kernel's version on a workstation, in the two forms kernel32 exports
+   (GetVersionExA and GetVersionExW, each checking the size of its own structure). The dllmap in
+   MibeNo.dll.config points kernel32.dll at this library. */
 #include <stdint.h>
 #include <string.h>
 #include <stdio.h>
@@ -34,7 +35,21 @@ typedef struct {
     int16_t wSuiteMask;
     uint8_t wProductType;
     uint8_t wReserved;
-} OSVERSIONINFOEX;
+} OSVERSIONINFOEXW;
+
+typedef struct {
+    int32_t dwOSVersionInfoSize;
+    int32_t dwMajorVersion;
+    int32_t dwMinorVersion;
+    int32_t dwBuildNumber;
+    int32_t dwPlatformId;
+    char szCSDVersion[128];
+    int16_t wServicePackMajor;
+    int16_t wServicePackMinor;
+    int16_t wSuiteMask;
+    uint8_t wProductType;
+    uint8_t wReserved;
+} OSVERSIONINFOEXA;
 
 void GetNativeSystemInfo(SYSTEM_INFO *info)
 {
@@ -56,15 +71,26 @@ void GetNativeSystemInfo(SYSTEM_INFO *info)
     info->dwActiveProcessorMask = processors >= 64 ? ~(uintptr_t)0 : (((uintptr_t)1 << processors) - 1);
 }
 
-int GetVersionEx(OSVERSIONINFOEX *info)
+/* info points at the structure's five leading int32 fields; size is the structure's own size. */
+static int FillVersion(int32_t *info, size_t size, uint8_t *productType)
 {
     struct utsname name;
-    if (info->dwOSVersionInfoSize != sizeof *info)
+    if (info[0] != (int32_t)size)
         return 0;
     uname(&name);
-    memset((char *)info + sizeof info->dwOSVersionInfoSize, 0, sizeof *info - sizeof info->dwOSVersionInfoSize);
-    sscanf(name.release, "%d.%d.%d", &info->dwMajorVersion, &info->dwMinorVersion, &info->dwBuildNumber);
-    info->dwPlatformId = 2;                    /* VER_PLATFORM_WIN32_NT */
-    info->wProductType = 1;                    /* VER_NT_WORKSTATION */
+    memset(info + 1, 0, size - sizeof *info);
+    sscanf(name.release, "%d.%d.%d", &info[1], &info[2], &info[3]);
+    info[4] = 2;                               /* VER_PLATFORM_WIN32_NT */
+    *productType = 1;                          /* VER_NT_WORKSTATION */
     return 1;
+}
+
+int GetVersionExW(OSVERSIONINFOEXW *info)
+{
+    return FillVersion(&info->dwOSVersionInfoSize, sizeof *info, &info->wProductType);
+}
+
+int GetVersionExA(OSVERSIONINFOEXA *info)
+{
+    return FillVersion(&info->dwOSVersionInfoSize, sizeof *info, &info->wProductType);
 }
