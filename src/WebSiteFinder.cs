@@ -11,6 +11,7 @@ using System.Reflection;
 using System.DirectoryServices;
 using MibeNo.localhost;
 using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Messaging;
 
 namespace MibeNo
 {
@@ -177,13 +178,13 @@ namespace MibeNo
 
         /// <summary>
         /// EndInvoke completes the delegate call and rethrows any exception raised on the worker
-        /// thread.
+        /// thread. Only the delegate that began the call may end it.
         /// </summary>
         private void AsyncCallback(IAsyncResult result)
         {
-            if (lvd != null)
+            if (((AsyncResult)result).AsyncDelegate == (object)lvd)
                 lvd.EndInvoke(result);
-            if (lvs != null)
+            if (((AsyncResult)result).AsyncDelegate == (object)lvs)
                 lvs.EndInvoke(result);
         }
 
