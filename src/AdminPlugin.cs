@@ -213,7 +213,9 @@ namespace MibeNo
 
         internal static string ConvertToNative(byte[] foreignID)
         {
-            char[] nativechars = foreignID.ToString().ToCharArray();
+            // Latin-1 turns each byte into the char of the same value, so every byte of the ID is
+            // kept.
+            char[] nativechars = Encoding.GetEncoding(28591).GetChars(foreignID);
             System.IO.MemoryStream strmMemoryStream = new System.IO.MemoryStream(nativechars.Length * 2);
             System.IO.BinaryWriter binBinaryWriter = new System.IO.BinaryWriter(strmMemoryStream);
 

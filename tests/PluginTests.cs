@@ -60,6 +60,12 @@ namespace MibeNo.Tests
 		}
 
 		[Fact]
+		public void ConvertToNative_KeepsTheIdsBytes()
+		{
+			Assert.Equal( "\u0001\u0080\u00ff", AdminPlugin.RestoreToForeign( AdminPlugin.ConvertToNative( new byte[] { 1, 0x80, 0xff } ) ) );
+		}
+
+		[Fact]
 		public void PanelEntry_OpensPanelOnlyOnProTier()
 		{
 			App.Explorer.Execute( AdminURN );
