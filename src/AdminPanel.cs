@@ -1521,7 +1521,7 @@ namespace MibeNo
 					string user = this.cbDomain.Text + "\\" + this.txtUserName.Text;
 
 					// Add Rights to the inetsrv directory for WinNT and comparable versions
-					if( System.Environment.OSVersion.Version.Major >= 5 && System.Environment.OSVersion.Version.Minor >= 2 )
+					if( System.Environment.OSVersion.Version >= new Version( 5, 2 ) )
 					{
 						AddPermission( System.Environment.SystemDirectory + "\\Inetsrv", user );
 					}
