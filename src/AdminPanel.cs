@@ -560,9 +560,8 @@ namespace MibeNo
 					this.tabControl1.SelectedIndex = 1;
 				}
 			}
-			else if( !validPages[2] )
+			else
 			{
-				// When all three flags are set, the tab is left at index 0.
 				this.tabControl1.SelectedIndex = lastTab;
 			}
 
@@ -833,6 +832,10 @@ namespace MibeNo
 					g.DrawString( database, this.Font, SystemBrushes.WindowText, dbArea );
 					g.DrawString( host, this.Font, SystemBrushes.WindowText, hostArea );
 				}
+				if( icon != null )
+					icon.Dispose();
+				if( stream != null )
+					stream.Dispose();
 
 				// Turn off initialLoad so we don't decide to select a database every time the form paints
 				if( initialLoad && dr["valid"] != null )
@@ -1556,15 +1559,17 @@ namespace MibeNo
 					path = Path.GetDirectoryName( system.Preferences.PreferenceStorageProvider.GetPreferenceFilePath() );
 					SetFolderAndSubFolderPermissions( path, user, helper );
 					#endregion
-
+				}
+				catch( Exception )
+				{
+				}
+				finally
+				{
 					// Only the separate logon is closed, never the application's own session.
 					if( system != actApp.ActFramework )
 					{
 						system.LogOff();
 					}
-				}
-				catch( Exception )
-				{
 				}
 			}
 			Cursor = Cursors.Default;
@@ -1707,13 +1712,14 @@ namespace MibeNo
 										break;
 									default:
 										int min = (int)(((TimeSpan)info.Value).TotalMinutes);
-										// Hour values map to index hours + 2, so 60 minutes goes
-										// to index 3, 120 to index 4 and 720 to index 14. This
-										// relies on the items above staying in their order, with
-										// exactly three minute entries ahead of the hour entries.
-										// Minutes are truncated to whole hours, so 90 also lands
-										// on index 3.
-										this.cbSessionTimeout.SelectedIndex = min / 60 + 2;
+										// The largest option not above the value is selected, so
+										// 90 minutes lands on 1 hour, 25 on 20 minutes and 800 on
+										// 12 hours. A value under 20 minutes keeps the first.
+										for( int i = 0; i < this.cbSessionTimeout.Items.Count; i++ )
+										{
+											if( ((SessionTimeoutItem)this.cbSessionTimeout.Items[ i ]).minutes <= min )
+												this.cbSessionTimeout.SelectedIndex = i;
+										}
 										break;
 								}
 							}
@@ -1802,9 +1808,10 @@ namespace MibeNo
 		{
 			try
 			{
-				// The row index comes from the pointer height, so a Y of 40 with 16-pixel rows
-				// gives row 2. The tooltip applies only within the icon square at the left.
-				int i = e.Y / lbDatabases.ItemHeight;
+				// The row index comes from the pointer height below the first visible row, so a Y of
+				// 40 with 16-pixel rows gives the second row below it. The tooltip applies only
+				// within the icon square at the left.
+				int i = lbDatabases.TopIndex + e.Y / lbDatabases.ItemHeight;
 				ListBox.ObjectCollection objs = lbDatabases.Items;
 
 				if( i >= objs.Count )
