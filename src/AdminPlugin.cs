@@ -49,6 +49,7 @@ namespace MibeNo
             // The install path is read once here and later used for the admin panel and the guide
             // PDF.
             installPath = (string)actKey.GetValue("InstallPath");
+            actKey.Close();
             actApp.AfterLogon += new EventHandler(actApp_AfterLogon);
             actApp.BeforeLogoff += new EventHandler(actApp_BeforeLogoff);
         }
@@ -179,8 +180,10 @@ namespace MibeNo
                 return;
             }
 
-            AdminPanel dlg = new AdminPanel(actApp, installPath);
-            dlg.ShowDialog();
+            using (AdminPanel dlg = new AdminPanel(actApp, installPath))
+            {
+                dlg.ShowDialog();
+            }
         }
 
         private void ShowAdminInfoMessage()
