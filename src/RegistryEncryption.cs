@@ -65,17 +65,15 @@ namespace MibeNo {
             try {
                 // Opening for write needs rights on the machine hive; without them the exception
                 // is caught and false is returned.
-                RegistryKey regKeyImpersonatingUser = Registry.LocalMachine.OpenSubKey("SOFTWARE\\AspNetProcess\\ASPNET_SETREG", true);
-                if (regKeyImpersonatingUser == null) {
-                    regKeyImpersonatingUser = Registry.LocalMachine.CreateSubKey("SOFTWARE\\AspNetProcess\\ASPNET_SETREG");
-                }
-                if (regKeyImpersonatingUser != null) {
-                    string userNameWithDomain = domain + "\\" + userName;
-                    byte[] userNameData = DPAPI.Encrypt(userNameWithDomain);
-                    regKeyImpersonatingUser.SetValue("userName", userNameData);
-                    byte[] passwordData = DPAPI.Encrypt(password);
-                    regKeyImpersonatingUser.SetValue("password", passwordData);
-                    success = true;
+                using (RegistryKey regKeyImpersonatingUser = Registry.LocalMachine.OpenSubKey("SOFTWARE\\AspNetProcess\\ASPNET_SETREG", true) ?? Registry.LocalMachine.CreateSubKey("SOFTWARE\\AspNetProcess\\ASPNET_SETREG")) {
+                    if (regKeyImpersonatingUser != null) {
+                        string userNameWithDomain = domain + "\\" + userName;
+                        byte[] userNameData = DPAPI.Encrypt(userNameWithDomain);
+                        regKeyImpersonatingUser.SetValue("userName", userNameData);
+                        byte[] passwordData = DPAPI.Encrypt(password);
+                        regKeyImpersonatingUser.SetValue("password", passwordData);
+                        success = true;
+                    }
                 }
             }
             catch (Exception) {

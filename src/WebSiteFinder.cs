@@ -269,6 +269,7 @@ namespace MibeNo
                 catch (Exception)
                 {
                 }
+                regKey.Close();
             }
 
 
