@@ -286,9 +286,8 @@ namespace MibeNo
         {
             SYSTEM_INFO sysInfo = new SYSTEM_INFO();
             GetNativeSystemInfo(ref sysInfo);
-            // 9 and 6 are the AMD64 and IA64 constants. GetNativeSystemInfo reports the native
-            // architecture even inside a 32-bit process.
-            if (sysInfo.wProcessorArchitecture == 9 || sysInfo.wProcessorArchitecture == 6)
+            // GetNativeSystemInfo reports the native architecture even inside a 32-bit process.
+            if (sysInfo.wProcessorArchitecture == PROCESSOR_ARCHITECTURE_AMD64 || sysInfo.wProcessorArchitecture == PROCESSOR_ARCHITECTURE_IA64)
                 return true;
             return false;
         }
