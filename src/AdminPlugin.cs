@@ -231,9 +231,8 @@ namespace MibeNo
             strmMemoryStream.Read(NativeBytes, 0, nativechars.Length * 2);
 
             binBinaryWriter.Close();
-            string b64String = Convert.ToBase64String(NativeBytes);
 
-            return b64String;
+            return Convert.ToBase64String(NativeBytes);
         }
 
         internal static string RestoreToForeign(string nativeID)
@@ -249,12 +248,10 @@ namespace MibeNo
 
             for (int i = 0; i < charArray.Length; i++)
             {
-                Int16 eightBytes = binBinaryReader.ReadInt16();
-                charArray[i] = (char)eightBytes;
+                charArray[i] = (char)binBinaryReader.ReadInt16();
             }
-            string strOut = new string(charArray);
 
-            return strOut;
+            return new string(charArray);
         }
 
 
