@@ -1249,8 +1249,8 @@ namespace MibeNo
 			// UI thread before the combo box is touched.
 			if( cbVirtualServers.InvokeRequired )
 			{
-				LoadServersCallBack servers1 = new LoadServersCallBack( LoadServers );
-				Invoke( servers1, new object[] { servers } );
+				LoadServersCallBack lvs = new LoadServersCallBack( LoadServers );
+				Invoke( lvs, new object[] { servers } );
 			}
 			else
 			{
@@ -1871,11 +1871,9 @@ namespace MibeNo
 								System.Configuration.PropertyInformation info = session.ElementInformation.Properties[ "timeout" ];
 								if( info != null && info.Value is TimeSpan )
 								{
-#pragma warning disable 0618
 									// The choice is stored as whole minutes, so "4 Hours" (240)
 									// becomes 04:00:00.
 									TimeSpan time = new TimeSpan( 0, ( cbSessionTimeout.SelectedItem as SessionTimeoutItem ).minutes, 0 );
-#pragma warning restore 0618
 									info.Value = time;
 									configuration.Save();
 									success = true;
@@ -1933,7 +1931,6 @@ namespace MibeNo
 
 		internal void ShowInvalidVerionMessage( string text )
 		{
-			System.Resources.ResourceManager resMan = new System.Resources.ResourceManager("MibeNo.Strings", Assembly.GetExecutingAssembly());
 			MessageBox.Show( this, text, resMan.GetString("AppName"), MessageBoxButtons.OK, MessageBoxIcon.Warning );
 		}
 
@@ -1990,7 +1987,7 @@ namespace MibeNo
 			string s = value as string;
 			if( s != null && s.Length > 2 )
 			{
-				port = (string)value;
+				port = s;
 				// The outer characters of the first binding are stripped, so a binding of ":80:"
 				// yields "80".
 				port = port.Substring( 1, port.Length-2 );
